@@ -1,0 +1,102 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Web.Mvc;
+using Umbraco.Core.Logging;
+using Umbraco.Core.Models;
+using Umbraco.Core.Persistence;
+using Umbraco.Web;
+using Umbraco.Web.Mvc;
+using System.Security.Cryptography;
+using System.Text;
+using System.IO;
+using Wellenix.Extensions;
+using Newtonsoft.Json;
+	
+namespace Wellenix.Controllers
+{
+	public class NewsletterController : SurfaceController
+	{	
+		[HttpPost]
+		public string AddMailchimpMember()
+		{
+			SettingsHelper helper = new SettingsHelper();
+			IPublishedContent settings = helper.GetFirstSettingsNodeWithPropertyValue(Umbraco.Content(Request["pageID"]).AncestorOrSelf(1), "newsletterAPIKey");
+			var APIKey = settings.GetPropertyValue<string>("newsletterAPIKey");
+			var listID = Request["listID"];
+			var email = Request["email"];
+			var dataCenter = APIKey.Substring(APIKey.IndexOf("-") + 1);
+			var status = new Status1<string, string>(email, "pending");
+			var json = JsonConvert.SerializeObject(status);
+			var emailMD5 = String.IsNullOrEmpty(email) ? "" : CalculateMD5Hash(email.ToLower());
+			var url = string.Format("https://{0}.api.mailchimp.com/3.0/lists/{1}/members/{2}", dataCenter, Uri.EscapeDataString(listID ?? ""), emailMD5);
+			try
+			{
+				using (var client = new WebClient())	
+				{
+					client.Headers.Add("Accept", "application/json");
+					client.Headers.Add("Authorization", "apikey " + APIKey);
+					var result = client.UploadString(url, "PUT", json);
+					return result;
+				}
+			}
+			catch(WebException e)
+			{
+				using (var reader = new StreamReader(e.Response.GetResponseStream()))
+				{
+					var stuff = reader.ReadToEnd();
+					return stuff;
+				}
+			}
+		}
+		
+		private static string CalculateMD5Hash(string input)
+		{
+			// step 1, calculate MD5 hash from input
+			MD5 md5 = System.Security.Cryptography.MD5.Create();
+			byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(input);
+			byte[] hash = md5.ComputeHash(inputBytes);
+
+			// step 2, convert byte array to hex string
+			StringBuilder sb = new StringBuilder();
+			for (int i = 0; i < hash.Length; i++)
+			{
+				sb.Append(hash[i].ToString("X2"));
+			}
+			return sb.ToString();
+		}
+
+		[HttpPost]
+		public string AddCampaignMonitorMember()
+		{
+			SettingsHelper helper = new SettingsHelper();
+			IPublishedContent settings = helper.GetFirstSettingsNodeWithPropertyValue(Umbraco.Content(Request["pageID"]).AncestorOrSelf(1), "newsletterAPIKey");
+			var APIKey = settings.GetPropertyValue<string>("newsletterAPIKey");
+			var listID = Request["listID"];
+			var email = Request["email"];
+			var subscriber = new Subscriber<string>(email);
+			var json = JsonConvert.SerializeObject(subscriber);
+			var emailMD5 = String.IsNullOrEmpty(email) ? "" : CalculateMD5Hash(email.ToLower());
+			var url = string.Format("https://api.createsend.com/api/v3.1/subscribers/{0}.json", Uri.EscapeDataString(listID ?? ""));
+			try
+			{
+				using (var client = new WebClient())	
+				{
+					client.Headers.Add("Accept", "application/json");
+					string credentials = Convert.ToBase64String(Encoding.ASCII.GetBytes(APIKey + ":" + APIKey));
+					client.Headers[HttpRequestHeader.Authorization] = string.Format("Basic {0}", credentials);
+					var result = client.UploadString(url, "POST", json);
+					return result;
+				}
+			}
+			catch(WebException e)
+			{
+				using (var reader = new StreamReader(e.Response.GetResponseStream()))
+				{
+					var stuff = reader.ReadToEnd();
+					return stuff;
+				}
+			}
+		}
+	}
+}

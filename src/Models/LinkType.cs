@@ -1,0 +1,9 @@
+namespace Wellenix.Models
+{
+	public enum LinkType
+	{
+		Content,
+		Media,
+		External
+	}
+}
