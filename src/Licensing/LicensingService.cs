@@ -271,11 +271,11 @@ namespace Wellenix.Licensing
         }
     }
 
-    internal class LicenseStatus
+    internal enum LicenseStatus
     {
-        public static LicenseStatus InvalidKey { get; internal set; }
-        public static LicenseStatus Valid { get; internal set; }
-        public static LicenseStatus AuthenticationsExceeded { get; internal set; }
+        InvalidKey,
+        Valid,
+        AuthenticationsExceeded
     }
 
     internal class LicenseType

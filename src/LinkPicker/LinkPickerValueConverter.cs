@@ -60,7 +60,7 @@ namespace Wellenix.LinkPicker
                 }
                 catch (Exception exception)
                 {
-                    LogHelper.Error<MultiLinkPickerValueConverter>("Error parsing JSON", exception);
+                    LogHelper.Error<LinkPickerValueConverter>("Error parsing JSON", exception);
                 }
             }
             return null;
