@@ -93,8 +93,8 @@ namespace UCommerce.EntitiesV2
     {
         public string CultureCode { get; set; }
         public string DisplayName { get; set; }
-        public string ShortDescription { get; set; }
-        public string LongDescription { get; set; }
+        public string ShortDescription { get; set; } = "";
+        public string LongDescription { get; set; } = "";
         /// <summary>The product's multilingual properties in this culture, by field name.</summary>
         public Dictionary<string, string> Properties { get; set; } = new Dictionary<string, string>();
     }
