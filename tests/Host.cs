@@ -29,6 +29,10 @@ namespace Wellenix.Tests
             {
                 if (ApplicationContext.Current == null)
                 {
+                    // What an ASP.NET host sets for the site's app domain, so that System.Web
+                    // finds site/Web.config (cookies read their settings from it).
+                    AppDomain.CurrentDomain.SetData(".appPath", Path.Combine(DataFolder, "..", "..", "site") + "/");
+                    AppDomain.CurrentDomain.SetData(".appVPath", "/");
                     ApplicationContext.Current = new ApplicationContext(ContentStore.Load(Path.Combine(DataFolder, "content.json")));
                     CommerceStore.Load(Path.Combine(DataFolder, "commerce.json"));
                 }

@@ -83,7 +83,7 @@ namespace Wellenix.Services
 				Product product = CatalogLibrary.GetProduct(line.Sku);
 
 				var excVatPrice = line.Price + line.VAT;
-				var unitDiscount = line.Discount;
+				var unitDiscount = line.UnitDiscount.GetValueOrDefault();
 				var yourPrice = line.Price - unitDiscount;
 
 				var url = ProductHelper.GetUrl("", request.Culture, product);
