@@ -41,7 +41,7 @@ namespace Wellenix.PaymentProviders
 
         public KlarnaApiClient()
         {
-            var methods = TransactionLibrary.GetPaymentMethods(Country);
+            var methods = TransactionLibrary.GetPaymentMethods();
 
             var method = methods.FirstOrDefault(x => x.Definition != null && x.Definition.Name == "Klarna");
             if (method != null)
