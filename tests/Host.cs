@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Web;
+using System.Web.Hosting;
 using UCommerce.EntitiesV2;
 using Umbraco.Core;
 using Umbraco.Web;
@@ -22,6 +23,29 @@ namespace Wellenix.Tests
             }
         }
 
+        /// <summary>A request for the URL, with its host, scheme and cookies ("a=1; b=2").</summary>
+        private class WorkerRequest : SimpleWorkerRequest
+        {
+            private readonly Uri _url;
+            private readonly string _cookies;
+
+            public WorkerRequest(Uri url, string cookies) : base(url.AbsolutePath.TrimStart('/'), url.Query.TrimStart('?'), new StringWriter())
+            {
+                _url = url;
+                _cookies = cookies;
+            }
+
+            public override bool IsSecure() { return _url.Scheme == "https"; }
+            public override string GetServerName() { return _url.Host; }
+            public override int GetLocalPort() { return _url.Port; }
+            public override string GetRemoteAddress() { return "127.0.0.1"; }
+
+            public override string GetKnownRequestHeader(int index)
+            {
+                return index == HeaderHost ? _url.Host : index == HeaderCookie ? _cookies : base.GetKnownRequestHeader(index);
+            }
+        }
+
         /// <summary>Sets HttpContext.Current to a new request for the URL, with an UmbracoContext.</summary>
         public static HttpContext Request(string url = "http://shop.example/", string cookies = null)
         {
@@ -30,19 +54,14 @@ namespace Wellenix.Tests
                 if (ApplicationContext.Current == null)
                 {
                     // What an ASP.NET host sets for the site's app domain, so that System.Web
-                    // finds site/Web.config (cookies read their settings from it).
-                    AppDomain.CurrentDomain.SetData(".appPath", Path.Combine(DataFolder, "..", "..", "site") + "/");
+                    // finds site/Web.config and maps paths into site/.
+                    AppDomain.CurrentDomain.SetData(".appPath", Path.GetFullPath(Path.Combine(DataFolder, "..", "..", "site")) + "/");
                     AppDomain.CurrentDomain.SetData(".appVPath", "/");
                     ApplicationContext.Current = new ApplicationContext(ContentStore.Load(Path.Combine(DataFolder, "content.json")));
                     CommerceStore.Load(Path.Combine(DataFolder, "commerce.json"));
                 }
             }
-            var uri = new Uri(url);
-            var request = new HttpRequest("", uri.GetLeftPart(UriPartial.Path), uri.Query.TrimStart('?'));
-            if (cookies != null)
-                foreach (var pair in cookies.Split(';'))
-                    request.Cookies.Add(new HttpCookie(pair.Split('=')[0], pair.Split('=')[1]));
-            HttpContext.Current = new HttpContext(request, new HttpResponse(new StringWriter()));
+            HttpContext.Current = new HttpContext(new WorkerRequest(new Uri(url), cookies));
             UmbracoContext.EnsureContext(new HttpContextWrapper(HttpContext.Current), ApplicationContext.Current, null, null, null, true);
             return HttpContext.Current;
         }
