@@ -23,17 +23,22 @@ namespace Wellenix.Tests
             }
         }
 
-        /// <summary>A request for the URL, with its host, scheme and cookies ("a=1; b=2").</summary>
+        /// <summary>A request for the URL, with its host, scheme, cookies ("a=1; b=2") and Accept header.</summary>
         private class WorkerRequest : SimpleWorkerRequest
         {
             private readonly Uri _url;
             private readonly string _cookies;
+            private readonly string _accept;
 
-            public WorkerRequest(Uri url, string cookies) : base(url.AbsolutePath.TrimStart('/'), url.Query.TrimStart('?'), new StringWriter())
+            public WorkerRequest(Uri url, string cookies, string accept, StringWriter written) : base(url.AbsolutePath.TrimStart('/'), url.Query.TrimStart('?'), written)
             {
+                Written = written;
                 _url = url;
                 _cookies = cookies;
+                _accept = accept;
             }
+
+            public StringWriter Written { get; private set; }
 
             public override bool IsSecure() { return _url.Scheme == "https"; }
             public override string GetServerName() { return _url.Host; }
@@ -42,12 +47,12 @@ namespace Wellenix.Tests
 
             public override string GetKnownRequestHeader(int index)
             {
-                return index == HeaderHost ? _url.Host : index == HeaderCookie ? _cookies : base.GetKnownRequestHeader(index);
+                return index == HeaderHost ? _url.Host : index == HeaderCookie ? _cookies : index == HeaderAccept ? _accept : base.GetKnownRequestHeader(index);
             }
         }
 
         /// <summary>Sets HttpContext.Current to a new request for the URL, with an UmbracoContext.</summary>
-        public static HttpContext Request(string url = "http://shop.example/", string cookies = null)
+        public static HttpContext Request(string url = "http://shop.example/", string cookies = null, string accept = null)
         {
             lock (Lock)
             {
@@ -61,9 +66,16 @@ namespace Wellenix.Tests
                     CommerceStore.Load(Path.Combine(DataFolder, "commerce.json"));
                 }
             }
-            HttpContext.Current = new HttpContext(new WorkerRequest(new Uri(url), cookies));
+            HttpContext.Current = new HttpContext(new WorkerRequest(new Uri(url), cookies, accept, new StringWriter()));
             UmbracoContext.EnsureContext(new HttpContextWrapper(HttpContext.Current), ApplicationContext.Current, null, null, null, true);
             return HttpContext.Current;
+        }
+
+        /// <summary>What the request's response has written.</summary>
+        public static string Output(HttpContext http)
+        {
+            http.Response.Flush();
+            return ((WorkerRequest)((IServiceProvider)http).GetService(typeof(HttpWorkerRequest))).Written.ToString();
         }
     }
 }

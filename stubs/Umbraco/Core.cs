@@ -51,7 +51,8 @@ namespace Umbraco.Core
         {
         }
 
-        internal void OnApplicationStarted(UmbracoApplicationBase umbracoApplication, ApplicationContext applicationContext)
+        /// <summary>The host's call at start.</summary>
+        public void OnApplicationStarted(UmbracoApplicationBase umbracoApplication, ApplicationContext applicationContext)
         {
             ApplicationStarted(umbracoApplication, applicationContext);
         }
