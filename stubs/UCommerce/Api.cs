@@ -215,8 +215,8 @@ namespace UCommerce.Api
             var priceGroup = catalog != null ? catalog.PriceGroup : SiteContext.Current.CatalogContext.CurrentPriceGroup;
             var price = product.PriceIn(priceGroup);
             if (price == null) return new PriceCalculation();
-            var campaign = Campaign.FirstOrDefault(x => x.Sku == product.Sku && x.PercentOff > 0);
-            var yourPrice = campaign == null ? price.Value : price.Value - Math.Round(price.Value * campaign.PercentOff / 100, 2);
+            var campaign = Campaign.OnProduct(product.Sku);
+            var yourPrice = campaign == null ? price.Value : price.Value - campaign.UnitDiscount(price.Value);
             return new PriceCalculation { ListPrice = new PriceCalculation.Price(price.Value, priceGroup), YourPrice = new PriceCalculation.Price(yourPrice, priceGroup) };
         }
 
@@ -443,10 +443,10 @@ namespace UCommerce.Pipelines
             foreach (var line in order.OrderLines)
             {
                 var product = Product.FirstOrDefault(x => x.Sku == line.Sku && x.VariantSku == line.VariantSku);
-                var campaign = Campaign.FirstOrDefault(x => x.Sku == line.Sku && x.PercentOff > 0);
+                var campaign = Campaign.OnProduct(line.Sku);
                 line.Price = product.PriceIn(priceGroup).GetValueOrDefault();
                 line.VATRate = vat;
-                line.UnitDiscount = campaign == null ? 0 : Math.Round(line.Price * campaign.PercentOff / 100, 2);
+                line.UnitDiscount = campaign == null ? 0 : campaign.UnitDiscount(line.Price);
                 line.Discount = line.UnitDiscount.Value * line.Quantity;
                 line.VAT = Math.Round((line.Price - line.UnitDiscount.Value) * vat, 2);
                 line.Total = (line.Price - line.UnitDiscount.Value + line.VAT) * line.Quantity;

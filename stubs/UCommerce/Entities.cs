@@ -286,6 +286,17 @@ namespace UCommerce.EntitiesV2
         public decimal AmountOff { get; set; }
         public string Sku { get; set; }
         public decimal PercentOff { get; set; }
+
+        /// <summary>The campaign that takes a percent off the product, if any.</summary>
+        internal static Campaign OnProduct(string sku)
+        {
+            return FirstOrDefault(x => x.Sku == sku && x.PercentOff > 0);
+        }
+
+        internal decimal UnitDiscount(decimal price)
+        {
+            return Math.Round(price * PercentOff / 100, 2);
+        }
     }
 }
 

@@ -15,11 +15,8 @@ namespace Umbraco.Web
 {
     public class UmbracoHelper
     {
-        private readonly UmbracoContext _context;
-
         public UmbracoHelper(UmbracoContext umbracoContext)
         {
-            _context = umbracoContext;
         }
 
         private static ContentStore Store { get { return ApplicationContext.Current.Store; } }
@@ -112,8 +109,7 @@ namespace Umbraco.Web
 
         public static IPublishedContent AncestorOrSelf(this IPublishedContent content, int level)
         {
-            while (content != null && content.Level > level) content = content.Parent;
-            return content;
+            return ((PublishedNode)content).AncestorOrSelf(level);
         }
 
         public static IEnumerable<IPublishedContent> Children(this IPublishedContent content)
