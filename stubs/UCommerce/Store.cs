@@ -72,7 +72,12 @@ namespace UCommerce.EntitiesV2
     {
         public int Id { get; set; }
 
-        public static IList<T> All() { return CommerceStore.Table<T>().ToList(); }
+        public static IList<T> All()
+        {
+            var table = CommerceStore.Table<T>();
+            lock (table) return table.ToList();
+        }
+
         public static T Get(object id) { return All().FirstOrDefault(x => x.Id == Convert.ToInt32(id)); }
         public static T FirstOrDefault(Func<T, bool> predicate) { return All().FirstOrDefault(predicate); }
         public static T SingleOrDefault(Func<T, bool> predicate) { return All().SingleOrDefault(predicate); }
