@@ -46,7 +46,7 @@ namespace UCommerce.EntitiesV2
             foreach (var item in data["Reviews"])
             {
                 var product = Product.Get((int)item["ProductId"]);
-                product.AddProductReview(new ProductReview
+                var review = new ProductReview
                 {
                     Id = (int)item["Id"],
                     Product = product,
@@ -54,8 +54,9 @@ namespace UCommerce.EntitiesV2
                     Rating = (int?)item["Rating"],
                     ReviewHeadline = (string)item["ReviewHeadline"],
                     CreatedOn = DateTime.Now
-                });
-                Table<ProductReview>().Add(product.ProductReviews.Last());
+                };
+                product.AddProductReview(review);
+                Table<ProductReview>().Add(review);
             }
         }
 
