@@ -37,6 +37,7 @@ namespace Umbraco.Core
 
         public PublishedNode GetContent(object id) { return Find(_content, id); }
         public PublishedNode GetMedia(object id) { return Find(_media, id); }
+        public PublishedNode GetContentByUrl(string url) { return _content.Values.FirstOrDefault(x => x.Url == url); }
 
         private static PublishedNode Find(Dictionary<int, PublishedNode> nodes, object id)
         {

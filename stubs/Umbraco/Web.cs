@@ -39,7 +39,7 @@ namespace Umbraco.Web
             HttpContext = httpContext;
             ContentCache = new ContextualPublishedContentCache();
             var path = httpContext != null && httpContext.Request != null ? httpContext.Request.Path : null;
-            var page = path == null ? null : Descendants(ApplicationContext.Current.Store.Roots).FirstOrDefault(x => x.Url == path);
+            var page = path == null ? null : ApplicationContext.Current.Store.GetContentByUrl(path);
             PageId = page == null ? (int?)null : page.Id;
         }
 
@@ -68,11 +68,6 @@ namespace Umbraco.Web
             else
                 _outsideRequest = context;
             return context;
-        }
-
-        private static IEnumerable<IPublishedContent> Descendants(IEnumerable<IPublishedContent> nodes)
-        {
-            return nodes.SelectMany(x => new[] { x }.Concat(Descendants(x.Children)));
         }
     }
 
