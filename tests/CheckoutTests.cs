@@ -4,6 +4,7 @@ using UCommerce.Api;
 using UCommerce.EntitiesV2;
 using UCommerce.Runtime;
 using Wellenix.Helpers;
+using Wellenix.Services;
 using Xunit;
 
 namespace Wellenix.Tests
@@ -37,7 +38,7 @@ namespace Wellenix.Tests
         }
 
         [Fact]
-        public void Order_submit_sets_the_addresses_and_answers_the_return_url()
+        public void Order_submit_places_the_order_and_answers_the_return_url()
         {
             var visitor = new Site();
             visitor.Api("basket/add", new { Quantity = 1, Sku = "CAP" });
@@ -45,8 +46,22 @@ namespace Wellenix.Tests
             var response = visitor.Api("order/submit", new { PaymentId = "1", ShipmentId = "1", CountryId = "2", FirstName = "Ann", LastName = "Berg", City = "Oslo", Address = "Gate 1", Email = "ann@example.com", Phone = "070", PostalCode = "0150" });
 
             Assert.Equal("/order-complete/", (string)response["Order"]["ReturnUrl"]);
-            var methods = visitor.Api("checkout/getshippingandpaymentmethods", new { CountryId = 1 });
-            Assert.Equal("Postal", (string)methods["ShippingMethods"].Single()["Name"]);
+            Assert.Equal(0, (int)visitor.Api("basket/get", new { Culture = "en-US" })["Basket"]["TotalItems"]);
+        }
+
+        [Fact]
+        public void Order_submit_places_the_basket_with_the_chosen_shipment_payment_and_addresses()
+        {
+            Host.Request();
+            TransactionLibrary.AddToBasket(1, "CAP");
+            var order = TransactionLibrary.GetBasket(false).PurchaseOrder;
+
+            new OrderController().Submit(new PlaceOrderRequest { PaymentId = "1", ShipmentId = "2", CountryId = "1", FirstName = "Ann", City = "Lund", Address = "Storgatan 1" });
+
+            Assert.Equal("NewOrder WX-" + (1000 + order.OrderId), order.OrderStatus + " " + order.OrderNumber);
+            Assert.Equal("Express Storgatan 1", order.Shipments.Single().ShipmentName + " " + order.Shipments.Single().ShipmentAddress.Line1);
+            Assert.Equal("Invoice Ann Lund", order.Payments.Single().PaymentMethodName + " " + order.BillingAddress.FirstName + " " + order.BillingAddress.City);
+            Assert.Equal(125m + 125m + 25m, order.OrderTotal);
         }
 
         private static PurchaseOrder Basket(bool complete)

@@ -71,7 +71,10 @@ namespace Wellenix.Services
 				Int32.Parse(request.CountryId)
 			);
 
+			UCommerce.Api.TransactionLibrary.CreateShipment(Int32.Parse(request.ShipmentId));
+			UCommerce.Api.TransactionLibrary.CreatePayment(Int32.Parse(request.PaymentId), -1, false, true);
 			UCommerce.Api.TransactionLibrary.ExecuteBasketPipeline();
+			UCommerce.Pipelines.PipelineFactory.Create<UCommerce.EntitiesV2.PurchaseOrder>("Checkout").Execute(UCommerce.Api.TransactionLibrary.GetBasket(false).PurchaseOrder);
 
 			return new PlaceOrderResponse();
 		}
