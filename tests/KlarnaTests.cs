@@ -61,7 +61,7 @@ namespace Wellenix.Tests
 
         private static KlarnaApiClient Client(int countryId, ISessionService session)
         {
-            return new KlarnaApiClient { Country = Country.Get(countryId), SessionService = session };
+            return new KlarnaApiClient(PaymentMethod.Get(2), Country.Get(countryId)) { SessionService = session };
         }
 
         private static Order Klarna(string id)
@@ -86,6 +86,19 @@ namespace Wellenix.Tests
             Assert.Equal("4711 #ff0000", ((JObject)order.GetValue("merchant"))["id"] + " " + ((JObject)order.GetValue("options"))["color_button"]);
             var items = ((JObject)order.GetValue("cart"))["items"].Select(x => x["name"] + " " + x["unit_price"] + " " + x["discount_rate"] + " " + x["tax_rate"]);
             Assert.Equal(new[] { "Scarf 25000 1000 2500", "Postal 5000  2500", "Welcome voucher -5000 0 2500" }, items);
+        }
+
+        [Fact]
+        public void A_line_discount_rate_keeps_fractions_of_a_percent()
+        {
+            var session = new MemorySession();
+            var basket = Basket(1);
+            basket.OrderLines.Single().UnitDiscount = 25m; // 12.5 % of 200
+
+            Client(1, session).CreateOrUpdateOrder(basket);
+
+            var scarf = ((JObject)Klarna((string)session.GetFromSession("klarna_order_id")).GetValue("cart"))["items"][0];
+            Assert.Equal(1250, (int)scarf["discount_rate"]);
         }
 
         [Fact]
@@ -114,6 +127,23 @@ namespace Wellenix.Tests
             payment.ReferenceId = "kept";
             client.ConfirmOrder(klarnaId, basket.OrderId);
             Assert.Equal("kept", payment.ReferenceId);
+        }
+
+        [Fact]
+        public void An_order_without_shipment_is_confirmed_with_its_billing_address()
+        {
+            var basket = Basket(1);
+            basket.Shipments.Clear();
+            var session = new MemorySession();
+            var client = Client(1, session);
+            client.CreateOrUpdateOrder(basket);
+            var klarnaId = (string)session.GetFromSession("klarna_order_id");
+            Order.Complete(klarnaId, JObject.FromObject(new { given_name = "Ann", city = "Lund", country = "se" }));
+
+            client.ConfirmOrder(klarnaId, basket.OrderId);
+
+            Assert.Equal("Ann Lund", basket.BillingAddress.FirstName + " " + basket.BillingAddress.City);
+            Assert.Equal("WX-" + (1000 + basket.OrderId), basket.OrderNumber);
         }
 
         [Fact]

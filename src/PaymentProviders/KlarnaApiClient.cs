@@ -35,7 +35,7 @@ namespace Wellenix.PaymentProviders
 
         public KlarnaApiClient(PaymentMethod paymentMethod, Country country)
         {
-            this._CurrentCountry = country;
+            this.Country = country;
             ConfigureKlarna(paymentMethod);
         }
 
@@ -254,6 +254,8 @@ namespace Wellenix.PaymentProviders
 
 
             var shipment = SaleOrder.Shipments.FirstOrDefault();
+            if (shipment == null)
+                return;
             shipment.ShipmentAddress.FirstName = FirstName;
             shipment.ShipmentAddress.LastName = LastName;
             shipment.ShipmentAddress.EmailAddress = Email;
@@ -300,11 +302,11 @@ namespace Wellenix.PaymentProviders
 
             foreach (var item in basket.PurchaseOrder.OrderLines)
             {
-                int discount = 0;
+                decimal discount = 0;
 
                 if (item.Discount > 0)
                 {
-                    discount = (int)((Math.Round(item.UnitDiscount.GetValueOrDefault() / item.Price, 2)) * 100);
+                    discount = Math.Round(item.UnitDiscount.GetValueOrDefault() / item.Price, 4) * 100;
                 }
 
                 list.Add(new Dictionary<string, object>
