@@ -37,7 +37,7 @@ namespace Wellenix.Tests
         }
 
         [Theory]
-        [InlineData(1, "MITTENS,CAP,SCARF,SOCKS")]
+        [InlineData(1, "MITTENS,SOCKS,CAP,SCARF")]
         [InlineData(2, "CAP,MITTENS,SCARF,SOCKS")]
         [InlineData(3, "CAP,SCARF,SOCKS,MITTENS")]
         [InlineData(4, "SCARF,MITTENS,CAP,SOCKS")]
@@ -97,6 +97,7 @@ namespace Wellenix.Tests
             Assert.Equal("Hats", CatalogHelper.GetCategoryById("10").Name);
 
             products.Add(CatalogLibrary.GetProduct("MITTENS"));
+            products.Add(CatalogLibrary.GetProduct("GIFT"));
             var options = CatalogHelper.BuildFilterList(products, "Color", "sv-SE");
 
             Assert.Equal(new[] { "red:Röd", "blue:Blå", "green:green" }, options.Select(x => x["FilterName"] + ":" + x["DisplayName"]));
@@ -124,7 +125,7 @@ namespace Wellenix.Tests
             var scarf = ProductHelper.GetProductById("4");
 
             Assert.Equal("/sv/butik/bla-halsduk/p-4", ProductHelper.GetUrl("/sv", "sv-SE", scarf));
-            Assert.Equal("/fiproduct/scarf/p-4", ProductHelper.GetUrl("/fi", "fi-FI", scarf));
+            Assert.Equal("/fi/product/scarf/p-4", ProductHelper.GetUrl("/fi", "fi-FI", scarf));
         }
 
         [Theory]

@@ -41,7 +41,7 @@ namespace Wellenix.DataServices
                                 //Founds some products causing duplicate key exception. Then checking for duplicates
                                 if (!productProperties.ContainsKey(productProperty.ProductDefinitionField.Name + "_" + lang.IsoCode))
                                 {
-                                    productProperties.Add(productProperty.ProductDefinitionField.Name + "_" + lang.IsoCode, productProperty.GetValue().ToString());
+                                    productProperties.Add(productProperty.ProductDefinitionField.Name + "_" + lang.IsoCode, productProperty.GetValue()?.ToString());
                                 }
                             }
                         }
@@ -51,7 +51,7 @@ namespace Wellenix.DataServices
                         foreach (var productProperty in product.GetProperties(lang.IsoCode).ToList())
                         {
                             var definition = productProperty.GetDefinitionField();
-                            var value = productProperty.GetValue().ToString();
+                            var value = productProperty.GetValue()?.ToString();
                             if (!productProperties.ContainsKey(definition.Name + "_" + lang.IsoCode))
                             {
                                 productProperties.Add(definition.Name + "_" + lang.IsoCode, value);

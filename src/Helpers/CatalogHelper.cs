@@ -65,7 +65,7 @@ namespace Wellenix.Helpers
 
                 if (prop != null)
                 {
-                    string value = ((object)prop.GetValue()).ToString();
+                    string value = ((object)prop.GetValue())?.ToString() ?? "";
 
                     // A pipe marks a multi-value property. For example, 'red|blue|' yields the
                     // options red and blue, the empty trailing piece is skipped, and a later

@@ -126,11 +126,11 @@ namespace Wellenix.Helpers
             }
             catch
             {
-                // The fallback keeps the hyphen and lowercase steps but not the letter folding or
-                // the trailing-slash fix, and it uses a fixed 'product' segment.
+                // The fallback keeps the hyphen and lowercase steps but not the letter folding,
+                // and it uses a fixed 'product' segment.
                 string productName = product.GetDescription(CultureCode).DisplayName;
                 productName = productName.Replace(' ', '-').ToLower();
-                return $"{baseUrl}product/{productName}/p-{product.ProductId}";
+                return $"{baseUrl?.TrimEnd('/')}/product/{productName}/p-{product.ProductId}";
             }
 
         }

@@ -66,7 +66,7 @@ namespace Wellenix.Services
                     {
                         if (field.ProductDefinitionField.DisplayOnSite)
                         {
-                            definitionProperties.Add(new Model.ProductProperty { Name = field.ProductDefinitionField.Name, Value = field.GetValue().ToString() });
+                            definitionProperties.Add(new Model.ProductProperty { Name = field.ProductDefinitionField.Name, Value = field.GetValue()?.ToString() });
                         }
                     }
 
@@ -74,7 +74,7 @@ namespace Wellenix.Services
                     foreach (IProperty property in product.GetProperties(request.Culture).ToList())
                     {
                         var field = property.GetDefinitionField();
-                        var value = property.GetValue().ToString();
+                        var value = property.GetValue()?.ToString();
 
                         definitionProperties.Add(new Model.ProductProperty { Name = field.Name, Value = value });
                     }

@@ -97,13 +97,13 @@ namespace Wellenix.Services
 
             }
 
-            // 1 orders by the calculated YourPrice incl. tax as a string, using "0" when there is
+            // 1 orders by the calculated YourPrice incl. tax, using 0 when there is
             // no YourPrice. 2 and any unknown id order by name, 3 keeps search order, and 4 orders
             // by creation date, oldest first.
             switch (request.SortOrderId)
             {
                 case 1:
-                    foundProducts = foundProducts.OrderBy(x => CatalogLibrary.CalculatePrice(CatalogLibrary.GetProduct(x.Id)).YourPrice != null ? CatalogLibrary.CalculatePrice(CatalogLibrary.GetProduct(x.Id)).YourPrice.AmountInclTax.ToString() : "0").ToList();
+                    foundProducts = foundProducts.OrderBy(x => CatalogLibrary.CalculatePrice(CatalogLibrary.GetProduct(x.Id)).YourPrice != null ? CatalogLibrary.CalculatePrice(CatalogLibrary.GetProduct(x.Id)).YourPrice.AmountInclTax.Value : 0).ToList();
                     break;
                 case 2:
                     foundProducts = foundProducts.OrderBy(x => x.Name).ToList();
@@ -158,7 +158,7 @@ namespace Wellenix.Services
                         properties.Add(new Model.ProductProperty
                         {
                             Name = pp.ProductDefinitionField.Name,
-                            Value = pp.GetValue().ToString()
+                            Value = pp.GetValue()?.ToString()
                         });
                     }
                 }
@@ -167,7 +167,7 @@ namespace Wellenix.Services
                 foreach (var pdf in productDefFields)
                 {
                     IDefinitionField definition = pdf.GetDefinitionField();
-                    var _val = pdf.GetValue().ToString();
+                    var _val = pdf.GetValue()?.ToString();
 
                     properties.Add(
                             new Model.ProductProperty()
