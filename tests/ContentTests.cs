@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Web;
 using System.Web.Hosting;
 using Umbraco.Core;
@@ -106,6 +107,27 @@ namespace Wellenix.Tests
             Assert.Equal("/Views/Partials/Widgets/TextBlock.cshtml", resolver.GetWidgetPartialViewRoute("textBlock"));
             Assert.False(resolver.EnsurePhsyicalViewExists("/Views/Partials/Widgets/TextBlock.cshtml"));
             Assert.True(resolver.EnsurePhsyicalViewExists("/css/ucc-theme.less.css"));
+        }
+    }
+
+    [Collection(Host.Alone)]
+    public class SettingsWithoutSettingsNodeTests
+    {
+        [Fact]
+        public void A_site_without_any_settings_node_has_no_settings()
+        {
+            Host.Request();
+            var roots = ApplicationContext.Current.Store.Roots;
+            var websiteSettings = roots.Single(x => x.DocumentTypeAlias == "websiteSettings");
+            roots.Remove(websiteSettings);
+            try
+            {
+                Assert.Null(new SettingsHelper().GetFirstSettingsNodeWithPropertyValue(ApplicationContext.Current.Store.GetContent(1100), "newsletterAPIKey"));
+            }
+            finally
+            {
+                roots.Add(websiteSettings);
+            }
         }
     }
 }

@@ -11,6 +11,9 @@ namespace Wellenix.Tests
     /// <summary>The host's stores loaded in this process, and a request to run a call in.</summary>
     public static class Host
     {
+        /// <summary>The collection of tests that change what the whole test process shares; they run alone.</summary>
+        public const string Alone = "alone";
+
         private static readonly object Lock = new object();
 
         public static string DataFolder
@@ -77,5 +80,10 @@ namespace Wellenix.Tests
             http.Response.Flush();
             return ((WorkerRequest)((IServiceProvider)http).GetService(typeof(HttpWorkerRequest))).Written.ToString();
         }
+    }
+
+    [Xunit.CollectionDefinition(Host.Alone, DisableParallelization = true)]
+    public class AloneCollection
+    {
     }
 }

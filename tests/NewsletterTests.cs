@@ -3,6 +3,10 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Routing;
+using Wellenix.Controllers;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -58,6 +62,32 @@ namespace Wellenix.Tests
             var basic = "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(RootKey + ":x"));
             Assert.Equal("Active", (string)Kept("https://api.createsend.com/api/v3.1/subscribers/" + CampaignMonitorList + ".json?email=bo@example.com", basic)["State"]);
             Assert.Equal("Invalid Email Address", (string)SignUp("campaignmonitor", "1000", CampaignMonitorList, "not-an-email")["Message"]);
+        }
+    }
+
+    [Collection(Host.Alone)]
+    public class NewsletterFailureTests
+    {
+        [Fact]
+        public void A_service_that_cannot_be_reached_answers_the_failure()
+        {
+            var proxy = WebRequest.DefaultWebProxy;
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:1"); // nothing listens there
+            try
+            {
+                foreach (var signUp in new Func<NewsletterController, string>[] { x => x.AddMailchimpMember(), x => x.AddCampaignMonitorMember() })
+                {
+                    Host.Request("http://shop.example/?pageID=1000&listID=a1b2c3d4e5&email=ann@example.com");
+                    var controller = new NewsletterController();
+                    controller.ControllerContext = new ControllerContext(new HttpContextWrapper(HttpContext.Current), new RouteData(), controller);
+
+                    Assert.Contains("refused", signUp(controller));
+                }
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+            }
         }
     }
 }

@@ -42,6 +42,8 @@ namespace Wellenix.Controllers
 			}
 			catch(WebException e)
 			{
+				if (e.Response == null)
+					return e.Message;
 				using (var reader = new StreamReader(e.Response.GetResponseStream()))
 				{
 					var stuff = reader.ReadToEnd();
@@ -91,6 +93,8 @@ namespace Wellenix.Controllers
 			}
 			catch(WebException e)
 			{
+				if (e.Response == null)
+					return e.Message;
 				using (var reader = new StreamReader(e.Response.GetResponseStream()))
 				{
 					var stuff = reader.ReadToEnd();

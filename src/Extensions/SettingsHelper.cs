@@ -31,7 +31,7 @@ namespace Wellenix.Extensions
                 settingsNode = UmbracoHelper.TypedContent(site.GetPropertyValue<int>("settingsSite"));
             if (settingsNode == null)
                 settingsNode = UmbracoHelper.TypedContentAtRoot().FirstOrDefault(x => x.DocumentTypeAlias == "websiteSettings");
-            return settingsNode.Children.FirstOrDefault(x => x.HasProperty(alias));
+            return settingsNode?.Children.FirstOrDefault(x => x.HasProperty(alias));
         }
     }
 }
