@@ -172,14 +172,15 @@ namespace Wellenix.Helpers
         public static void CurrencyResolver(IEnumerable<string> currencies)
         {
             // A single offered currency always wins. The cookie is rewritten for seven days and
-            // its price group is applied, even if that currency was already set.
+            // its price group, if there is one, is applied, even if that currency was already set.
             if (currencies.Count() == 1)
             {
                 var cookie = new HttpCookie("currency", currencies.FirstOrDefault());
                 cookie.Expires = DateTime.Now.AddDays(7);
                 HttpContext.Current.Response.SetCookie(cookie);
                 var SinglePriceGroup = UCommerce.EntitiesV2.PriceGroup.FirstOrDefault(x => x.Currency.ISOCode == currencies.FirstOrDefault());
-                CatalogLibrary.ChangePriceGroup(SinglePriceGroup, true);
+                if (SinglePriceGroup != null)
+                    CatalogLibrary.ChangePriceGroup(SinglePriceGroup, true);
             }
             else
             {

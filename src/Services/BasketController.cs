@@ -34,7 +34,7 @@ namespace Wellenix.Services
 
 			//Override currency
 			if (request.Currency != null)
-				currency = UCommerce.EntitiesV2.Currency.FirstOrDefault(x => x.Name == request.Currency);
+				currency = UCommerce.EntitiesV2.Currency.FirstOrDefault(x => x.Name == request.Currency) ?? currency;
 
 			var po = basket.PurchaseOrder;
 
@@ -67,7 +67,7 @@ namespace Wellenix.Services
 				FormattedDiscountTotal = discountTotal.ToString(),
 				FormattedOrderTotal = orderTotal.ToString(),
 				FormattedProductsTotal = total.ToString(),
-				FormattedTotalItems = po.OrderLines.Sum(l=>l.Quantity).ToString("#,##"),
+				FormattedTotalItems = po.OrderLines.Sum(l=>l.Quantity).ToString("#,##0"),
 				LineItems = new List<Wellenix.Services.Model.LineItem>(),
 				Discounts = new List<Wellenix.Services.Model.Discount>()
 			};
