@@ -31,7 +31,6 @@ namespace Wellenix.PaymentProviders
         public ISessionService SessionService { get; set; }
 
         private string OrderContentType = "application/vnd.klarna.checkout.aggregated-order-v2+json"; // => V2 of Klarna Checkout
-        private Country _CurrentCountry;
 
         public KlarnaApiClient(PaymentMethod paymentMethod, Country country)
         {
