@@ -26,8 +26,7 @@ namespace Wellenix.Controllers
 			var listID = Request["listID"];
 			var email = Request["email"];
 			var dataCenter = APIKey.Substring(APIKey.IndexOf("-") + 1);
-			var status = new Status1<string, string>(email, "pending");
-			var json = JsonConvert.SerializeObject(status);
+			var json = JsonConvert.SerializeObject(new { email_address = email, status = "pending" });
 			var emailMD5 = String.IsNullOrEmpty(email) ? "" : CalculateMD5Hash(email.ToLower());
 			var url = string.Format("https://{0}.api.mailchimp.com/3.0/lists/{1}/members/{2}", dataCenter, Uri.EscapeDataString(listID ?? ""), emailMD5);
 			try
@@ -36,8 +35,7 @@ namespace Wellenix.Controllers
 				{
 					client.Headers.Add("Accept", "application/json");
 					client.Headers.Add("Authorization", "apikey " + APIKey);
-					var result = client.UploadString(url, "PUT", json);
-					return result;
+					return client.UploadString(url, "PUT", json);
 				}
 			}
 			catch(WebException e)
@@ -46,8 +44,7 @@ namespace Wellenix.Controllers
 					return e.Message;
 				using (var reader = new StreamReader(e.Response.GetResponseStream()))
 				{
-					var stuff = reader.ReadToEnd();
-					return stuff;
+					return reader.ReadToEnd();
 				}
 			}
 		}
@@ -76,9 +73,7 @@ namespace Wellenix.Controllers
 			var APIKey = settings.GetPropertyValue<string>("newsletterAPIKey");
 			var listID = Request["listID"];
 			var email = Request["email"];
-			var subscriber = new Subscriber<string>(email);
-			var json = JsonConvert.SerializeObject(subscriber);
-			var emailMD5 = String.IsNullOrEmpty(email) ? "" : CalculateMD5Hash(email.ToLower());
+			var json = JsonConvert.SerializeObject(new { EmailAddress = email });
 			var url = string.Format("https://api.createsend.com/api/v3.1/subscribers/{0}.json", Uri.EscapeDataString(listID ?? ""));
 			try
 			{
@@ -87,8 +82,7 @@ namespace Wellenix.Controllers
 					client.Headers.Add("Accept", "application/json");
 					string credentials = Convert.ToBase64String(Encoding.ASCII.GetBytes(APIKey + ":" + APIKey));
 					client.Headers[HttpRequestHeader.Authorization] = string.Format("Basic {0}", credentials);
-					var result = client.UploadString(url, "POST", json);
-					return result;
+					return client.UploadString(url, "POST", json);
 				}
 			}
 			catch(WebException e)
@@ -97,8 +91,7 @@ namespace Wellenix.Controllers
 					return e.Message;
 				using (var reader = new StreamReader(e.Response.GetResponseStream()))
 				{
-					var stuff = reader.ReadToEnd();
-					return stuff;
+					return reader.ReadToEnd();
 				}
 			}
 		}
