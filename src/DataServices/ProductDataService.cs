@@ -13,7 +13,7 @@ namespace Wellenix.DataServices
         {
             List<SimpleDataSet> simpleDataSet = new List<SimpleDataSet>();
             // Only products shown on site are indexed.
-            List<Product> products = Product.All().Where(x => x.DisplayOnSite == true).ToList();
+            List<Product> products = Product.All().Where(x => x.DisplayOnSite).ToList();
             
             IEnumerable<Umbraco.Core.Models.ILanguage> languages = ApplicationContext.Current.Services.LocalizationService.GetAllLanguages();
             // Produces one row per product per language, so the same NodeId appears once for each

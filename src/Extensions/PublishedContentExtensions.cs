@@ -24,10 +24,7 @@ namespace Wellenix.Extensions
                 if (model.HasValue(alias, recursive))
                 {
                     //get the the value as its type
-                    var value = model.GetPropertyValue<T>(alias, recursive);
-
-                    //return
-                    return value;
+                    return model.GetPropertyValue<T>(alias, recursive);
                 }
                 else
                 {
@@ -141,8 +138,7 @@ namespace Wellenix.Extensions
             {
                 SettingsHelper settingsHelper = new SettingsHelper();
                 IPublishedContent getWithProperty = settingsHelper.GetFirstSettingsNodeWithPropertyValue(model.AncestorOrSelf(1), alias);
-                string url = getWithProperty.GetCropUrl(alias, crop);
-                return url;
+                return getWithProperty.GetCropUrl(alias, crop);
             }
             catch (Exception ex)
             {

@@ -25,7 +25,7 @@ namespace Wellenix.Helpers
         {
             int id = int.Parse(catalogId);
             Category cat = CatalogLibrary.GetCategory(id);
-            List<Product> productsObject = CatalogLibrary.GetProducts(cat).Where(x => x.DisplayOnSite == true && CatalogLibrary.CalculatePrice(x, null).YourPrice != null).ToList();
+            List<Product> productsObject = CatalogLibrary.GetProducts(cat).Where(x => x.DisplayOnSite && CatalogLibrary.CalculatePrice(x, null).YourPrice != null).ToList();
             // Callers must handle null, because an empty result is returned as null rather than as
             // an empty list.
             if (productsObject.Any())
@@ -37,8 +37,7 @@ namespace Wellenix.Helpers
         public static Category GetCategoryById(string catalogId)
         {
             int id = int.Parse(catalogId);
-            Category Jsondata = UCommerce.Api.CatalogLibrary.GetCategory(id);
-            return Jsondata;
+            return UCommerce.Api.CatalogLibrary.GetCategory(id);
         }
 
         /// <summary>
@@ -65,7 +64,7 @@ namespace Wellenix.Helpers
 
                 if (prop != null)
                 {
-                    string value = ((object)prop.GetValue())?.ToString() ?? "";
+                    string value = prop.GetValue()?.ToString() ?? "";
 
                     // A pipe marks a multi-value property. For example, 'red|blue|' yields the
                     // options red and blue, the empty trailing piece is skipped, and a later

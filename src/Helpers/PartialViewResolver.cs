@@ -26,9 +26,7 @@ namespace Wellenix.Helpers
             // to /Views/Partials/Widgets/TextBlock.cshtml.
             var name = documentType.Name.Replace(" ", "").Trim();
 
-            var partialViewRoute = $"/Views/Partials/Widgets/{name}.cshtml";
-
-            return partialViewRoute;
+            return $"/Views/Partials/Widgets/{name}.cshtml";
         }
 
         /// <summary>

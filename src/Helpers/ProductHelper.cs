@@ -26,9 +26,7 @@ namespace Wellenix.Helpers
 
             IUrlService urlService = ObjectFactory.Instance.Resolve<IUrlService>();
 
-            var url = urlService.GetUrl(catalog, category, product);
-
-            return url;
+            return urlService.GetUrl(catalog, category, product);
         }
 
         public static string GetPrice(Product product, ProductCatalog catalog)
@@ -47,8 +45,7 @@ namespace Wellenix.Helpers
                 int id = int.Parse(productId);
                 try
                 {
-                    Product product = CatalogLibrary.GetProduct(id);
-                    return product;
+                    return CatalogLibrary.GetProduct(id);
                 }
                 catch (Exception)
                 {
@@ -83,7 +80,7 @@ namespace Wellenix.Helpers
             {
                 // The SecondaryImage value is turned into text and used as the media id; a missing
                 // property or media item gives an empty string.
-                var secondaryImage = imageService.TypedMedia(((dynamic)secondaryImageValue.GetValue()).ToString());
+                var secondaryImage = imageService.TypedMedia(secondaryImageValue.GetValue().ToString());
                 if (secondaryImage != null)
                 {
                     return secondaryImage.Url;
@@ -153,9 +150,7 @@ namespace Wellenix.Helpers
 
                 double avarageRating = (double)accumulatedRating / ApprovedReviews.Count();
 
-                var avarageRatingRounded = Math.Round(avarageRating);
-
-                return avarageRatingRounded;
+                return Math.Round(avarageRating);
             }
             else
             {

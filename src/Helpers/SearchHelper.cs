@@ -13,8 +13,7 @@ namespace Wellenix.Helpers
             // Spaces become wildcards, so "red shoe" is searched as "red*shoe". A null query
             // throws.
             Query = Query.Replace(' ', '*');
-            List<Product> results = SearchLibrary.ProductsFullTextSearch(Query, true).ToList();
-            return results;
+            return SearchLibrary.ProductsFullTextSearch(Query, true).ToList();
         }
     }
 }

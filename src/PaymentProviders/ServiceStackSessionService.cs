@@ -32,7 +32,7 @@ namespace Wellenix.PaymentProviders
         {
             try
             {
-                return (object)(Session.Get<object>(key));
+                return Session.Get<object>(key);
             }
             catch (Exception)
             {

@@ -79,7 +79,6 @@ namespace Wellenix.Services
                         definitionProperties.Add(new Model.ProductProperty { Name = field.Name, Value = value });
                     }
 
-                    var allowordering = product.AllowOrdering ? true : false;
                     #endregion
 
 
@@ -93,8 +92,8 @@ namespace Wellenix.Services
                             YourPrice = yourprice,
                             PrimaryImageUrl = ProductHelper.GetPrimaryImage(product),
                             SecondaryImageUrl = ProductHelper.GetSecondaryImage(product),
-                            CanOrder = allowordering,
-                            HasVariants = product.Variants.Count > 1 ? true : false,
+                            CanOrder = product.AllowOrdering,
+                            HasVariants = product.Variants.Count > 1,
                             Properties = definitionProperties
                         }
                     );

@@ -167,18 +167,15 @@ namespace Wellenix.Services
                 foreach (var pdf in productDefFields)
                 {
                     IDefinitionField definition = pdf.GetDefinitionField();
-                    var _val = pdf.GetValue()?.ToString();
 
                     properties.Add(
                             new Model.ProductProperty()
                             {
                                 Name = definition.Name,
-                                Value = _val
+                                Value = pdf.GetValue()?.ToString()
                             }
                         );
                 }
-
-                var canOrder = (product.AllowOrdering) ? true : false;
 
                 // HasVariants is true only with more than one variant, so a product with a single
                 // variant reports none.
@@ -192,7 +189,7 @@ namespace Wellenix.Services
                     YourPrice = productYourPrice,
                     PrimaryImageUrl = ProductHelper.GetPrimaryImage(product),
                     SecondaryImageUrl = ProductHelper.GetSecondaryImage(product),
-                    CanOrder = canOrder,
+                    CanOrder = product.AllowOrdering,
                     HasVariants = product.Variants.Count > 1,
                     Properties = properties
                 });

@@ -61,7 +61,6 @@ namespace Valderen.Commerce.Services
 				catch (Exception e)
 				{ }
 
-				bool canOrder = (p.AllowOrdering == true);
 				response.Products.Add(new ProductVariation()
 				{
 					Sku = p.Sku,
@@ -72,7 +71,7 @@ namespace Valderen.Commerce.Services
 					YourPrice = yourPrice,
 					PrimaryImageUrl = ProductHelper.GetPrimaryImage(p),
 					SecondaryImageUrl = ProductHelper.GetSecondaryImage(p),
-					CanOrder = canOrder
+					CanOrder = p.AllowOrdering
 				});
 			}
 
