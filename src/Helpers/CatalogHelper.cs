@@ -34,9 +34,9 @@ namespace Wellenix.Helpers
                 return null;
         }
 
-        public static Category GetCategoryById(string catalogId)
+        public static Category GetCategoryById(string categoryId)
         {
-            int id = int.Parse(catalogId);
+            int id = int.Parse(categoryId);
             return UCommerce.Api.CatalogLibrary.GetCategory(id);
         }
 

@@ -155,10 +155,10 @@ namespace Wellenix.Helpers
         /// </summary>
         public static void SetCurrency()
         {
-            HttpCookie SetCurrency = System.Web.HttpContext.Current.Request.Cookies["currency"];
-            if (SetCurrency != null)
+            HttpCookie currencyCookie = System.Web.HttpContext.Current.Request.Cookies["currency"];
+            if (currencyCookie != null)
             {
-                var priceGroup = PriceGroup.FirstOrDefault(x => x.Currency.ISOCode == SetCurrency.Value);
+                var priceGroup = PriceGroup.FirstOrDefault(x => x.Currency.ISOCode == currencyCookie.Value);
                 if (priceGroup != null)
                 {
                     CatalogLibrary.ChangePriceGroup(priceGroup, true);
@@ -205,10 +205,10 @@ namespace Wellenix.Helpers
                         var cookie = new HttpCookie("currency", currencies.FirstOrDefault());
                         cookie.Expires = DateTime.Now.AddDays(7);
                         HttpContext.Current.Response.SetCookie(cookie);
-                        var priceg = PriceGroup.FirstOrDefault(x => x.Currency.ISOCode == currencies.FirstOrDefault());
-                        if (priceg != null)
+                        var priceGroup = PriceGroup.FirstOrDefault(x => x.Currency.ISOCode == currencies.FirstOrDefault());
+                        if (priceGroup != null)
                         {
-                            CatalogLibrary.ChangePriceGroup(priceg, true);
+                            CatalogLibrary.ChangePriceGroup(priceGroup, true);
                         }
 
 

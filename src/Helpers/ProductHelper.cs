@@ -95,11 +95,11 @@ namespace Wellenix.Helpers
             try
             {
                 //fetch the site that belongs 
-                var ProductHolder = ContentHelper.GetSiteByCulture(CultureCode);
+                var site = ContentHelper.GetSiteByCulture(CultureCode);
 
                 // Any failure here, such as no matching site or no 'product' node under it, falls
                 // through to the catch and its shorter pattern.
-                var catalog = ProductHolder.Descendants("product").First();
+                var catalog = site.Descendants("product").First();
 
                 string catalogName = HttpUtility.UrlEncode(catalog.Name.ToLower());
 

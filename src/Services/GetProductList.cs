@@ -31,7 +31,7 @@ namespace Wellenix.Services
         public ProductListResponse GetProductList(GetProductList request)
         {
             var response = new ProductListResponse();
-            string[] _productIds;
+            string[] productIds;
             try
             {
                 var ci = new CultureInfo(request.Culture);
@@ -40,12 +40,12 @@ namespace Wellenix.Services
             }
             catch { }
 
-            _productIds = request.ProductIds.Split(',');
+            productIds = request.ProductIds.Split(',');
             response.Products = new List<ProductVariation>();
 
-            foreach (string _productId in _productIds)
+            foreach (string productId in productIds)
             {
-                Product product = ProductHelper.GetProductById(_productId);
+                Product product = ProductHelper.GetProductById(productId);
 
                 if (UCommerce.Api.CatalogLibrary.CalculatePrice(product, null).ListPrice.Amount.Value > 0)
                 { 

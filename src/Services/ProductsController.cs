@@ -42,7 +42,7 @@ namespace Wellenix.Services
         {
             // Splits on commas only, so ids must come without spaces: "12, 15" yields " 15", which
             // matches no CategoryId string.
-            var cIds = request.CategoryList.Split(',');
+            var categoryIds = request.CategoryList.Split(',');
             // The filter is a JSON object of facet name to list of values, e.g.
             // {"Color":["Red","Blue"]}. Each key becomes one facet holding its list, and an empty
             // object {} yields no facets.
@@ -51,11 +51,11 @@ namespace Wellenix.Services
             var foundProducts = new List<UCommerce.Documents.Product>();
             var response = new ProductResponse();
 
-            foreach (var catalogId in cIds)
+            foreach (var categoryId in categoryIds)
             {
                 // Finds the category by comparing its id as text with the request id. An id with
                 // no match leaves category null, and that null is still passed to the search.
-                var category = Category.FirstOrDefault(c => c.CategoryId.ToString() == catalogId);
+                var category = Category.FirstOrDefault(c => c.CategoryId.ToString() == categoryId);
                 var facets = new List<Facet>();
 
                 // The same facet list is rebuilt for every category, since it depends only on the
